@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics;
+using Xunit;
+
+namespace RighteousAxe.Tests
+{
+	/// <summary>
+	/// Runs one scenario in a game process of its own (one Game per process) and keeps its output.
+	/// </summary>
+	public class Session
+	{
+		public readonly string Output;
+
+		public Session(string scenario, string option = "")
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Driver).Assembly.Location + "\" " + scenario + " " + option);
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			start.Environment["ALSOFT_DRIVERS"] = "null";
+			using (Process process = Process.Start(start))
+			{
+				var error = process.StandardError.ReadToEndAsync();
+				Output = process.StandardOutput.ReadToEnd();
+				if (!process.WaitForExit(600000))
+					process.Kill(true);
+				Output += error.Result;
+				Assert.True(process.ExitCode == 0, scenario + " failed:\n" + Output);
+			}
+		}
+	}
+}
