@@ -127,10 +127,13 @@ namespace RighteousAxe.Tests
 			Buttons.Start, Buttons.LeftStick, Buttons.RightStick, Buttons.LeftShoulder, Buttons.RightShoulder,
 			Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight };
 		public const int LeftX = 0, LeftY = 1;
+		static int numPads;
 		readonly IntPtr joystick;
+		readonly PlayerIndex index;
 
 		public Pad()
 		{
+			index = (PlayerIndex)numPads++;
 			var attach = (delegate* unmanaged[Cdecl]<int, int, int, int, int>)Export("SDL_JoystickAttachVirtual");
 			var open = (delegate* unmanaged[Cdecl]<int, IntPtr>)Export("SDL_JoystickOpen");
 			joystick = open(attach(1, 6, 15, 0));
@@ -149,14 +152,44 @@ namespace RighteousAxe.Tests
 		}
 
 		/// <summary>
-		/// Presses and releases a button, long enough for the game to see each.
+		/// Presses a button and waits until the game has read it down (MonoGame reads the pad once
+		/// a tick, and a slow tick runs several updates).
 		/// </summary>
-		public IEnumerable<float> Tap(Buttons button)
+		public IEnumerable<float> Press(Buttons button)
 		{
 			Hold(button, true);
-			yield return 0.1f;
+			while (!GamePad.GetState(index).IsButtonDown(button))
+				yield return 0;
+			yield return 0;
+		}
+
+		public IEnumerable<float> Release(Buttons button)
+		{
 			Hold(button, false);
-			yield return 0.1f;
+			while (GamePad.GetState(index).IsButtonDown(button))
+				yield return 0;
+			yield return 0;
+		}
+
+		public IEnumerable<float> Tap(Buttons button)
+		{
+			foreach (var w in Press(button)) yield return w;
+			foreach (var w in Release(button)) yield return w;
+		}
+
+		/// <summary>
+		/// Sends the game window the event a window gets when it loses the focus.
+		/// </summary>
+		public static void LoseFocus(Game game)
+		{
+			var windowId = (delegate* unmanaged[Cdecl]<IntPtr, uint>)Export("SDL_GetWindowID");
+			var push = (delegate* unmanaged[Cdecl]<byte*, int>)Export("SDL_PushEvent");
+			byte* sdlEvent = stackalloc byte[56];
+			new Span<byte>(sdlEvent, 56).Clear();
+			*(uint*)sdlEvent = 0x200;                                 // SDL_WINDOWEVENT
+			*(uint*)(sdlEvent + 8) = windowId(game.Window.Handle);
+			sdlEvent[12] = 13;                                        // SDL_WINDOWEVENT_FOCUS_LOST
+			push(sdlEvent);
 		}
 
 		static IntPtr Export(string name)

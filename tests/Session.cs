@@ -11,7 +11,7 @@ namespace RighteousAxe.Tests
 	{
 		public readonly string Output;
 
-		public Session(string scenario, string option = "")
+		public Session(string scenario, string option = "", bool mustPass = true)
 		{
 			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Driver).Assembly.Location + "\" " + scenario + " " + option);
 			start.RedirectStandardOutput = true;
@@ -24,7 +24,8 @@ namespace RighteousAxe.Tests
 				if (!process.WaitForExit(600000))
 					process.Kill(true);
 				Output += error.Result;
-				Assert.True(process.ExitCode == 0, scenario + " failed:\n" + Output);
+				if (mustPass)
+					Assert.True(process.ExitCode == 0, scenario + " failed:\n" + Output);
 			}
 		}
 	}
