@@ -420,6 +420,12 @@ namespace RighteousAxe.Tests
 			{
 				foreach (var w in Until(() => Get<bool>(Level, "trexDidAppear"), 12, "the T-rex to appear")) yield return w;
 			}
+			foreach (var w in FireAtTheBoss(pad)) yield return w;
+		}
+
+		static IEnumerable<float> FireAtTheBoss(Pad pad)
+		{
+			TRexSprite trex = Get<TRexSprite>(Level, "trex");
 			double end = Now + 120;
 			while (!trex.IsDead)
 			{
@@ -502,6 +508,10 @@ namespace RighteousAxe.Tests
 
 		public static IEnumerable<float> SecondPlayer()
 		{
+			// played on the boss level, so that the two players also reach the ending
+			Set(typeof(GameLevelScreen), "CONFIG_START_LEVEL", 11);
+			Set(typeof(GameLevelScreen), "BOSS_MAX_STRENGTH", 3f);
+			Set(typeof(GameLevelScreen), "NUM_INITIAL_LIVES", 15);
 			foreach (var w in ToTitle(2)) yield return w;
 			Pad one = pads[0], two = pads[1];
 			foreach (var w in StartGame()) yield return w;
@@ -549,6 +559,11 @@ namespace RighteousAxe.Tests
 			foreach (var w in Join(one, player2)) yield return w;
 			foreach (var w in Until(() => Mode(Level) == "Died", 90, "an enemy to reach the players")) yield return w;
 			Check(player2.IsDead, "both fall together");
+			foreach (var w in Until(() => Mode(Level) == "Playing" && !player2.IsAnimating, 10, "both to come back")) yield return w;
+			foreach (var w in FireAtTheBoss(two)) yield return w;
+			EndingScreen ending = Get<EndingScreen>(Game1, "endingScreen");
+			foreach (var w in Until(() => ending.Enabled, 60, "the ending")) yield return w;
+			Check(LogicalGamer.NumPlayers == 2 && Get<Sprite>(ending, "player2").Visible, "player two's picture shows in the ending of a two-player game");
 		}
 
 		static IEnumerable<float> Join(Pad pad, Player2 player2)
