@@ -126,7 +126,7 @@ namespace RighteousAxe.Tests
 		static readonly Buttons[] sdlButtons = { Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.BigButton,
 			Buttons.Start, Buttons.LeftStick, Buttons.RightStick, Buttons.LeftShoulder, Buttons.RightShoulder,
 			Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight };
-		public const int LeftX = 0, LeftY = 1;
+		public const int LeftY = 1;
 		static int numPads;
 		readonly IntPtr joystick;
 		readonly PlayerIndex index;

@@ -19,7 +19,6 @@ namespace RighteousAxe.Tests
 		static GameLevelScreen Level { get { return Get<GameLevelScreen>(Game1, "gameLevelScreen"); } }
 		static Pad[] pads;
 
-
 		static Sprite Player { get { return Get<Sprite>(Level, "player"); } }
 		static List<AnimatedSprite> Bullets { get { return Get<List<AnimatedSprite>>(Level, "bullets"); } }
 		static List<AnimatedSprite> Enemies { get { return Get<List<AnimatedSprite>>(Level, "enemies"); } }
@@ -57,7 +56,7 @@ namespace RighteousAxe.Tests
 		}
 
 		/// <summary>
-		/// Fires green notes, aimed at the nearest green enemy, until one of them is hit and scores.
+		/// Fires green notes at the enemies in reach until one is hit and scores.
 		/// </summary>
 		static IEnumerable<float> ScoreAHit(Pad pad)
 		{
@@ -75,9 +74,10 @@ namespace RighteousAxe.Tests
 				foreach (AnimatedSprite enemy in Enemies)
 					if (enemy.Visible && enemy.Alpha == 1 && enemy.Position.X < ScreenDimensions.MaxX && (target == null || enemy.Position.X < target.Position.X))
 						target = enemy;
-				Aim(pad, 0);
 				if (target != null)
 					AimAt(pad, target.Position);
+				else
+					Aim(pad, 0);
 				foreach (var w in pad.Tap(button)) yield return w;
 			}
 			Aim(pad, 0);
@@ -585,9 +585,9 @@ namespace RighteousAxe.Tests
 			foreach (var w in StartGame()) yield return w;
 			Check(Get<TextHelper>(Level, "highScoreLabel").FontText == "HI 0", "the HI label starts at the stored 0");
 			foreach (var w in ScoreAHit(pad)) yield return w;
-			int best = Score;
 			foreach (var w in Quit(pad)) yield return w;
-			Check(HighScoreData.LoadHighScores().HighScoreForLevel[0] == best, "a beaten best score is written");
+			int best = Level.HighScore;
+			Check(best > 0 && HighScoreData.LoadHighScores().HighScoreForLevel[0] == best, "a beaten best score is written");
 			foreach (var w in StartGame()) yield return w;
 			Check(Get<TextHelper>(Level, "highScoreLabel").FontText == "HI " + best, "the best score is read when a game starts");
 			IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();

@@ -2,6 +2,10 @@ using System;
 using System.Diagnostics;
 using Xunit;
 
+// One game window at a time: windows on one display take the focus from each other, and a level
+// pauses itself when its window loses the focus.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RighteousAxe.Tests
 {
 	/// <summary>
