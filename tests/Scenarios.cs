@@ -92,6 +92,9 @@ namespace RighteousAxe.Tests
 			for (int i = 0; i < numPads; i++)
 				pads[i] = new Pad();
 			foreach (var w in Until(() => Title.Enabled, 90, "the title screen")) yield return w;
+			// the ending's frames load on the pool after DelayLoad; a game that ends before they are in crashes
+			List<AnimatedSprite> endingFrames = Get<List<AnimatedSprite>>(Get<EndingScreen>(Game1, "endingScreen"), "componentsToBackgroundInitialize");
+			foreach (var w in Until(() => endingFrames.Count == 0, 30, "the ending's frames")) yield return w;
 			yield return 0.5f;
 		}
 
