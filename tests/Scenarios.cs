@@ -92,10 +92,18 @@ namespace RighteousAxe.Tests
 			for (int i = 0; i < numPads; i++)
 				pads[i] = new Pad();
 			foreach (var w in Until(() => Title.Enabled, 90, "the title screen")) yield return w;
-			// the ending's frames load on the pool after DelayLoad; a game that ends before they are in crashes
-			List<AnimatedSprite> endingFrames = Get<List<AnimatedSprite>>(Get<EndingScreen>(Game1, "endingScreen"), "componentsToBackgroundInitialize");
-			foreach (var w in Until(() => endingFrames.Count == 0, 30, "the ending's frames")) yield return w;
+			foreach (var w in EndingFramesIn()) yield return w;
 			yield return 0.5f;
+		}
+
+		/// <summary>
+		/// The ending's frames load on the pool after DelayLoad, for some 16 s after the title
+		/// opens; a game that ends before they are in can crash as it is disposed.
+		/// </summary>
+		static IEnumerable<float> EndingFramesIn()
+		{
+			List<AnimatedSprite> endingFrames = Get<List<AnimatedSprite>>(Get<EndingScreen>(Game1, "endingScreen"), "componentsToBackgroundInitialize");
+			return Until(() => endingFrames.Count == 0, 30, "the ending's frames");
 		}
 
 		// =========================  job 1  ===========================//
@@ -116,6 +124,7 @@ namespace RighteousAxe.Tests
 			Check(Level != null && Get<EndingScreen>(Game1, "endingScreen") != null, "DelayLoad built the level and ending screens");
 			yield return 0;
 			Check(Title.Enabled && Title.Visible, "the title screen opened");
+			foreach (var w in EndingFramesIn()) yield return w;
 		}
 
 		// =========================  job 2  ===========================//

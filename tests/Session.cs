@@ -26,7 +26,10 @@ namespace RighteousAxe.Tests
 				var error = process.StandardError.ReadToEndAsync();
 				Output = process.StandardOutput.ReadToEnd();
 				if (!process.WaitForExit(600000))
+				{
 					process.Kill(true);
+					process.WaitForExit();
+				}
 				Output += error.Result;
 				if (mustPass)
 					Assert.True(process.ExitCode == 0, scenario + " failed:\n" + Output);
