@@ -13,10 +13,11 @@ namespace RighteousAxe.Tests
 	/// that plays a scenario from Scenarios, a method that yields the game seconds to wait.
 	/// Run as `dotnet Game.Tests.dll NAME`; the exit code is 0 when the scenario passed.
 	/// </summary>
-	public class Driver : GameComponent
+	public class Driver : DrawableGameComponent
 	{
 		public static MyGame Game1;
 		public static double Now;
+		public static long Frames;
 		public static bool ExpectExit;
 		IEnumerator<float> steps;
 		double resumeAt;
@@ -60,14 +61,26 @@ namespace RighteousAxe.Tests
 			}
 		}
 
+		public override void Draw(GameTime gameTime)
+		{
+			Frames++;
+		}
+
 		// =========================  scenario helpers  ===========================//
 
-		public static IEnumerable<float> Until(Func<bool> condition, double seconds, string what)
+		/// <summary>
+		/// Waits until the condition holds, for the given game seconds. A wait for loading also lasts
+		/// until 60 frames have been drawn for each of those seconds: MonoGame finishes work made on
+		/// another thread once a frame, and a busy machine draws fewer frames, running several
+		/// updates in each.
+		/// </summary>
+		public static IEnumerable<float> Until(Func<bool> condition, double seconds, string what, bool loading = false)
 		{
 			double end = Now + seconds;
+			long endFrame = loading ? Frames + (long)(seconds * 60) : 0;
 			while (!condition())
 			{
-				if (Now > end)
+				if (Now > end && Frames > endFrame)
 					throw new Exception("timed out waiting for " + what);
 				yield return 0;
 			}

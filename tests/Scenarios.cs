@@ -91,7 +91,7 @@ namespace RighteousAxe.Tests
 			pads = new Pad[numPads];
 			for (int i = 0; i < numPads; i++)
 				pads[i] = new Pad();
-			foreach (var w in Until(() => Title.Enabled, 90, "the title screen")) yield return w;
+			foreach (var w in Until(() => Title.Enabled, 90, "the title screen", loading: true)) yield return w;
 			foreach (var w in EndingFramesIn()) yield return w;
 			yield return 0.5f;
 		}
@@ -103,7 +103,17 @@ namespace RighteousAxe.Tests
 		static IEnumerable<float> EndingFramesIn()
 		{
 			List<AnimatedSprite> endingFrames = Get<List<AnimatedSprite>>(Get<EndingScreen>(Game1, "endingScreen"), "componentsToBackgroundInitialize");
-			return Until(() => endingFrames.Count == 0, 30, "the ending's frames");
+			return Until(() => endingFrames.Count == 0, 30, "the ending's frames", loading: true);
+		}
+
+		/// <summary>
+		/// A level's queued sprites load on the pool once it starts; a game that ends before they
+		/// are in can crash as it is disposed.
+		/// </summary>
+		static IEnumerable<float> LevelLoaded(int level)
+		{
+			var queues = Get<Dictionary<int, List<AnimatedSprite>>>(Level, "componentsToBackgroundInitialize");
+			return Until(() => !queues.ContainsKey(level) || queues[level].Count == 0, 30, "the level's background load", loading: true);
 		}
 
 		// =========================  job 1  ===========================//
@@ -119,7 +129,7 @@ namespace RighteousAxe.Tests
 			Check(Get<TextHelper>(intro, "titleLabel").FontText.StartsWith("RIGHTEOUS CONTROLS"), "the first instructions caption");
 			foreach (var w in Until(() => Get<int>(intro, "sceneIndex") == 11, 40, "the multiplayer scene")) yield return w;
 			Check(Get<TextHelper>(intro, "titleLabel").FontText == "RIGHTEOUS MULTIPLAYER", "the multiplayer caption");
-			foreach (var w in Until(() => !intro.Enabled, 40, "the end of the intro")) yield return w;
+			foreach (var w in Until(() => !intro.Enabled, 40, "the end of the intro", loading: true)) yield return w;
 			Check(Now >= 60, "the intro lasted 60 s");
 			Check(Level != null && Get<EndingScreen>(Game1, "endingScreen") != null, "DelayLoad built the level and ending screens");
 			yield return 0;
@@ -263,6 +273,7 @@ namespace RighteousAxe.Tests
 			Check(Get<TextHelper>(Level, "levelLabel2").FontText == "red bullets kill red bad guys!", "the next level's name scrolls in");
 			foreach (var w in Until(() => girl.MinFrameIndex == int.MinValue, 30, "the gesture to end")) yield return w;
 			Check(Get<int>(Level, "difficulty_num_colors") == 2 && Get<TimeSpan>(Level, "timeUntilNextLevel") > TimeSpan.FromSeconds(55), "level 2's settings apply");
+			foreach (var w in LevelLoaded(2)) yield return w;
 		}
 
 		// =========================  job 8  ===========================//
@@ -729,8 +740,7 @@ namespace RighteousAxe.Tests
 			{
 				Set(Level, "level", level);
 				Call(Level, "startLevel");
-				var queues = Get<Dictionary<int, List<AnimatedSprite>>>(Level, "componentsToBackgroundInitialize");
-				foreach (var w in Until(() => !queues.ContainsKey(level) || queues[level].Count == 0, 30, "the level's background load")) yield return w;
+				foreach (var w in LevelLoaded(level)) yield return w;
 				Check((Get<int>(Level, "difficulty_shooters_max") > 0) == (level >= 3 && level <= 10 && level != 4 && level != 5), "level " + level + ": shooters");
 				Check(Get<Sprite>(Level, "wallProxyBottom").Enabled == (level == 4 || level == 7 || level == 10) && MediaPlayer.IsVisualizationEnabled == Get<Sprite>(Level, "wallProxyBottom").Enabled, "level " + level + ": tunnel walls");
 				Check((Get<int>(Level, "extraLifeCountForLevel") > 0) == (level == 5 || level == 6 || level == 9), "level " + level + ": extra lives");
