@@ -69,18 +69,24 @@ namespace RighteousAxe.Tests
 		// =========================  scenario helpers  ===========================//
 
 		/// <summary>
-		/// Waits until the condition holds, for the given game seconds. A wait for loading also lasts
-		/// until 60 frames have been drawn for each of those seconds: MonoGame finishes work made on
-		/// another thread once a frame, and a busy machine draws fewer frames, running several
-		/// updates in each.
+		/// A bound of the given game seconds from now, which tells when it has passed. A bound on
+		/// work MonoGame does once a frame (loading, or reading the pad for each shot) also lasts
+		/// until 60 frames have been drawn for each of those seconds: a busy machine draws fewer
+		/// frames, running several updates in each.
 		/// </summary>
-		public static IEnumerable<float> Until(Func<bool> condition, double seconds, string what, bool loading = false)
+		public static Func<bool> Deadline(double seconds, bool perFrame = true)
 		{
 			double end = Now + seconds;
-			long endFrame = loading ? Frames + (long)(seconds * 60) : 0;
+			long endFrame = perFrame ? Frames + (long)(seconds * 60) : 0;
+			return () => Now > end && Frames > endFrame;
+		}
+
+		public static IEnumerable<float> Until(Func<bool> condition, double seconds, string what, bool loading = false)
+		{
+			Func<bool> late = Deadline(seconds, loading);
 			while (!condition())
 			{
-				if (Now > end && Frames > endFrame)
+				if (late())
 					throw new Exception("timed out waiting for " + what);
 				yield return 0;
 			}

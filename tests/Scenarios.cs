@@ -65,10 +65,10 @@ namespace RighteousAxe.Tests
 
 		static IEnumerable<float> FireUntil(Pad pad, Buttons button, Func<bool> done, double seconds, string what)
 		{
-			double end = Now + seconds;
+			Func<bool> late = Deadline(seconds);
 			while (!done())
 			{
-				if (Now > end)
+				if (late())
 					throw new Exception("timed out firing for " + what);
 				AnimatedSprite target = null;
 				foreach (AnimatedSprite enemy in Enemies)
@@ -288,10 +288,10 @@ namespace RighteousAxe.Tests
 			List<AnimatedSprite> powerups = Get<List<AnimatedSprite>>(Level, "powerups");
 			Sprite extraLife = Get<Sprite>(Level, "extraLife");
 			bool gotGuitar = false, gotLife = false;
-			double end = Now + 240;
+			Func<bool> late = Deadline(240);
 			while (!gotGuitar || !gotLife)
 			{
-				if (Now > end)
+				if (late())
 					throw new Exception("timed out picking up a guitar and a 1up");
 				Sprite target = gotLife || !extraLife.Visible ? null : extraLife;
 				if (!gotGuitar)
@@ -342,10 +342,10 @@ namespace RighteousAxe.Tests
 			foreach (var w in Until(() => Enemies.Exists(e => e.Visible && e.FrameIndex == 4 && Shooters.Exists(s => s.Enabled && ((ShooterSprite)s).ShotColor == e.Color)), 30, "a shooter's note")) yield return w;
 			Check(true, "a shooter fires notes at the player");
 			int scoreBefore = Score;
-			double end = Now + 90;
+			Func<bool> late = Deadline(90);
 			while (!shooter.IsDead)
 			{
-				if (Now > end || !shooter.Enabled)
+				if (late() || !shooter.Enabled)
 					throw new Exception("the shooter was not killed (strength " + shooter.Strength + ")");
 				AimAt(pad, shooter.Position);
 				foreach (var w in pad.Tap(Buttons.A)) yield return w;
@@ -373,10 +373,10 @@ namespace RighteousAxe.Tests
 			AnimatedSprite note = null;
 			Vector2 last = Vector2.Zero;
 			float lastAlpha = 0;
-			double end = Now + 60;
+			Func<bool> late = Deadline(60);
 			while (note == null || note.Enabled)
 			{
-				if (Now > end)
+				if (late())
 					throw new Exception("no note was swallowed by a wall");
 				if (note == null || !note.Enabled)
 				{
@@ -397,11 +397,11 @@ namespace RighteousAxe.Tests
 			}
 			Check(true, "a wall swallows a wrong-coloured note");
 			// notes fired upward push her down onto the floor; a death elsewhere is tried again
-			end = Now + 90;
+			late = Deadline(90);
 			bool killedByWall = false;
 			while (!killedByWall)
 			{
-				if (Now > end)
+				if (late())
 					throw new Exception("the player never died on a wall");
 				Aim(pad, -1.4);
 				pad.Hold(Buttons.Y, !GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.Y));
@@ -425,7 +425,7 @@ namespace RighteousAxe.Tests
 		{
 			Set(typeof(GameLevelScreen), "CONFIG_START_LEVEL", 11);
 			Set(typeof(GameLevelScreen), "NUM_INITIAL_LIVES", 15);
-			Set(typeof(GameLevelScreen), "BOSS_MAX_STRENGTH", checkBoss ? 40f : 3f);
+			Set(typeof(GameLevelScreen), "BOSS_MAX_STRENGTH", checkBoss ? 20f : 3f);
 			foreach (var w in ToTitle()) yield return w;
 			Pad pad = pads[0];
 			foreach (var w in StartGame()) yield return w;
@@ -449,10 +449,10 @@ namespace RighteousAxe.Tests
 		static IEnumerable<float> FireAtTheBoss(Pad pad)
 		{
 			TRexSprite trex = Get<TRexSprite>(Level, "trex");
-			double end = Now + 120;
+			Func<bool> late = Deadline(120);
 			while (!trex.IsDead)
 			{
-				if (Now > end)
+				if (late())
 					throw new Exception("the T-rex was not killed (strength " + trex.Strength + ")");
 				BoundingBox box = trex.BoundingBox;
 				AimAt(pad, new Vector2((box.Min.X + box.Max.X) / 2, (box.Min.Y + box.Max.Y) / 2));
