@@ -19,6 +19,11 @@ namespace RighteousAxe
 		public InputManager(Game game)
 			: base(game)
 		{
+			// Until the first Update has read them, every pad counts as having been at rest.
+			foreach (PlayerIndex playerIndex in new[] { PlayerIndex.One, PlayerIndex.Two, PlayerIndex.Three, PlayerIndex.Four })
+			{
+				oldGamePadStates[playerIndex] = new GamePadState();
+			}
 		}
 
 		public override void Initialize()

@@ -35,7 +35,7 @@ namespace RighteousAxe.Tests
 		[Fact]
 		public void InputManagerSeesEdgesOnly()
 		{
-			Passed("input: a press counts on the frame it goes down", "input: a held button is no new press", "input: a release counts on the frame it goes up",
+			Passed("input: a press counts on the frame it goes down", "input: a press counts after the first update", "input: a held button is no new press", "input: a release counts on the frame it goes up",
 				"input: the stick crossing half way moves up", "input: the stick crossing half way moves down", "input: a held stick does not repeat");
 		}
 

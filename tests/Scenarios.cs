@@ -651,6 +651,9 @@ namespace RighteousAxe.Tests
 			pad.Hold(Buttons.A, true);
 			foreach (var w in Until(() => GamePad.GetState(PlayerIndex.One).IsButtonDown(Buttons.A), 2, "A down")) yield return w;
 			Check(input.DidPressButton(PlayerIndex.One, Buttons.A) && !input.DidReleaseButton(PlayerIndex.One, Buttons.A), "input: a press counts on the frame it goes down");
+			InputManager fresh = new InputManager(Game1);
+			fresh.Update(new GameTime());
+			Check(fresh.DidPressButton(PlayerIndex.One, Buttons.A), "input: a press counts after the first update");
 			yield return 0;
 			Check(!input.DidPressButton(PlayerIndex.One, Buttons.A), "input: a held button is no new press");
 			pad.Hold(Buttons.A, false);
