@@ -2794,7 +2794,7 @@ namespace RighteousAxe
 
 							// The boss's hidden target occasionally (1 in 250) jumps to a spot
 							// 300–500 px from the right edge. Otherwise it jitters, and it is
-							// never let left of MaxX-400.
+							// never let left of MaxX-400 nor above MinY+400.
 							if (trexProxySprite.Enabled)
 							{
 								if (Randomizer.Instance.Next(250) == 0)
@@ -2808,9 +2808,9 @@ namespace RighteousAxe
 									{
 										trexProxySprite.Position = new Vector2(ScreenDimensions.MaxX - 400, trexProxySprite.Position.Y);
 									}
-									if (trexProxySprite.Position.X < ScreenDimensions.MinX + 400)
+									if (trexProxySprite.Position.Y < ScreenDimensions.MinY + 400)
 									{
-										trexProxySprite.Position = new Vector2(trexProxySprite.Position.X, ScreenDimensions.MinX + 400);
+										trexProxySprite.Position = new Vector2(trexProxySprite.Position.X, ScreenDimensions.MinY + 400);
 									}
 								}
 							}
@@ -3321,6 +3321,8 @@ namespace RighteousAxe
 								{
 									shooter.Enabled = false;
 									shooter.Visible = false;
+									// Its proxy never leaves the right half, so it goes back to the pool here.
+									shooter.ProxySprite.Enabled = false;
 								}
 							}
 						}
@@ -3468,7 +3470,7 @@ namespace RighteousAxe
 						// The death animation slows near its end and stops on the last death
 						// frame. A new life starts once the falling girl leaves the bottom of the
 						// screen.
-						if (girl.FrameIndex == GIRL_FRAMES_DIED_END + 15)
+						if (girl.FrameIndex == GIRL_FRAMES_DIED_END - 15)
 						{
 							girl.FrameIndexVelocity = 0.5f;
 						}
