@@ -27,7 +27,7 @@ namespace RighteousAxe
 
         public static void Initialize()
         {
-            IsolatedStorageFile isolatedStorage = GetIsolatedStore();
+            using IsolatedStorageFile isolatedStorage = GetIsolatedStore();
 
             // Writes an all-zero score file only when none exists, so existing best scores are
             // never overwritten.
@@ -44,7 +44,7 @@ namespace RighteousAxe
 
         public static void SaveHighScores(HighScoreData data)
         {
-            IsolatedStorageFile isolatedStorage = GetIsolatedStore();
+            using IsolatedStorageFile isolatedStorage = GetIsolatedStore();
             using (IsolatedStorageFileStream stream =
                 isolatedStorage.OpenFile(FILENAME, FileMode.Create, FileAccess.Write))
             {
@@ -56,7 +56,7 @@ namespace RighteousAxe
         public static HighScoreData LoadHighScores()
         {
             HighScoreData data = new HighScoreData(NUM_LEVELS);
-            IsolatedStorageFile isolatedStorage = GetIsolatedStore();
+            using IsolatedStorageFile isolatedStorage = GetIsolatedStore();
 
             using (IsolatedStorageFileStream stream =
                 isolatedStorage.OpenFile(FILENAME, FileMode.Open, FileAccess.Read))

@@ -162,7 +162,7 @@ namespace RighteousAxe
 			girl_leftside.Visible	= false;
 			girl_rightside.Visible	= false;
 			girl_arm.Visible		= false;
-			guitar.Visible			= false;
+			guitar.Visible			= true;
 
 			girl_died.Enabled		= true;
 			girl_died.Visible		= true;

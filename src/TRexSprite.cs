@@ -93,7 +93,7 @@ namespace RighteousAxe
 			FadeOut(TimeSpan.FromSeconds(2));
 			Acceleration = new Vector2(100, 100);
 			// Jumps into the death frames. Update then holds the animation on frame 88.
-			FrameIndex = 60;
+			FrameIndex = 59;
 			FrameIndexVelocity = 0.5f;
 
 			isDead = true;
