@@ -563,7 +563,7 @@ namespace RighteousAxe
 
 			guitar.FrameIndex = 0;
 
-			MediaPlayer.Volume = ((float)0.8);
+			MediaPlayer.Volume = 0.8f;
 			MediaPlayer.IsRepeating = true;
 			if (MediaPlayer.GameHasControl)
 			{
@@ -2979,7 +2979,7 @@ namespace RighteousAxe
 								{
 									powerup.FrameIndex = 1;
 								}
-								powerup.Position = new Vector2(ScreenDimensions.MaxX + powerup.Width, Randomizer.NextFloat(ScreenDimensions.MidY - ((float)ScreenDimensions.Height * 0.9f / 2), ScreenDimensions.MidY + ((float)ScreenDimensions.Height * 0.9f / 2)));
+								powerup.Position = new Vector2(ScreenDimensions.MaxX + powerup.Width, Randomizer.NextFloat(ScreenDimensions.MidY - (ScreenDimensions.Height * 0.9f / 2), ScreenDimensions.MidY + (ScreenDimensions.Height * 0.9f / 2)));
 								powerup.Rotation = -(float)Math.PI / 2;
 								powerup.RotationVelocity = (float)Math.PI / 10;
 								powerup.Velocity = new Vector2(-100, 0);
@@ -3041,7 +3041,7 @@ namespace RighteousAxe
 											{
 												shrapnel.Scale = Randomizer.NextFloat(2.25f, 7.5f);
 											}
-											float life = (float)Randomizer.NextFloat(1, 4);
+											float life = Randomizer.NextFloat(1, 4);
 											shrapnel.Acceleration = new Vector2(Randomizer.NextFloat(-100, -10), 0);
 											shrapnel.AlphaVelocity = -shrapnel.Alpha / life;
 											shrapnel.Velocity = enemy.Velocity + new Vector2(-300, shrapnel.Position.Y - enemy.Position.Y);
@@ -3196,7 +3196,7 @@ namespace RighteousAxe
 
 									if ((int)girl.FrameIndex == girl_gesture_frame_start + 29)
 									{
-										girl.FrameIndexVelocity = (0.01f);
+										girl.FrameIndexVelocity = 0.01f;
 									}
 
 									if ((int)girl.FrameIndex == girl_gesture_frame_start + 31)

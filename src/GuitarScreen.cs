@@ -63,8 +63,6 @@ namespace RighteousAxe
 
 		public override void Draw(GameTime gameTime)
 		{
-			SpriteBatch spriteBatch = ((MyGame)Game).spriteBatch;
-
 			foreach (DrawableGameComponent component in components)
 			{
 				if (component.Visible)

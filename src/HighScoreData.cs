@@ -21,8 +21,7 @@ namespace RighteousAxe
 
         static IsolatedStorageFile GetIsolatedStore()
         {
-            IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
-            return isolatedStorage;
+            return IsolatedStorageFile.GetUserStoreForApplication();
         }
 
         public static void Initialize()

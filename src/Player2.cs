@@ -361,7 +361,7 @@ namespace RighteousAxe
 				girl_rightside.FrameIndex			= setIndex;
 				girl_arm.FrameIndex					= setIndex;
 
-				guitar.Position						= Position + new Vector2(0, -30);;
+				guitar.Position						= Position + new Vector2(0, -30);
 
 				if (Rotation < 0)
 				{
@@ -392,7 +392,7 @@ namespace RighteousAxe
 				girl_leftside.Position				= position + new Vector2((girl_leftside.FrameIndex - 30) * 1.8f, 
 															(girl_leftside.FrameIndex - 30) * -0.3f);
 
-				guitar.Position						= Position + new Vector2(0, -30);;
+				guitar.Position						= Position + new Vector2(0, -30);
 
 				if (Rotation < 0)
 				{
@@ -425,7 +425,7 @@ namespace RighteousAxe
 				girl_leftside.Position				= position + new Vector2((89 - girl_leftside.FrameIndex) * 1.8f, 
 															(89 - girl_leftside.FrameIndex) * -0.3f);
 
-				guitar.Position						= Position + new Vector2(0, -30);;
+				guitar.Position						= Position + new Vector2(0, -30);
 
 				if (Rotation < 0)
 				{

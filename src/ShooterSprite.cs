@@ -203,7 +203,7 @@ namespace RighteousAxe
             int index;
             // Maps Rotation from -pi/4..+pi/4 to 0..30; for example Rotation 0 gives 15, and pi/8
             // gives 22.
-            index = (int)((((double)(this.Rotation * 2)) / (Math.PI / 2.0) + 1.0) * 15);
+            index = (int)(((this.Rotation * 2) / (Math.PI / 2.0) + 1.0) * 15);
             if (index < 0)
                 index = 0;
             else if (index > 29)
@@ -260,7 +260,7 @@ namespace RighteousAxe
                 board.Position = girl.Position + new Vector2(-15, 140);
             // Board tilts with vertical speed; Velocity.Y 1000 gives -asin(0.5), about -0.52 rad.
             // Asin needs |Velocity.Y| <= 2000, otherwise it gives NaN.
-            board.Rotation = (float)-Math.Asin(((float)this.Velocity.Y) / 200 / 10);
+            board.Rotation = (float)-Math.Asin(this.Velocity.Y / 200 / 10);
             if (board.Color != board_color) {
                 board.Color = new Color(board.Color.R - 1, board.Color.G - 1, board.Color.B - 1);
                 // The board fades from white by 1 per tick and snaps back to its own color at

@@ -240,7 +240,7 @@ namespace RighteousAxe
                 }
                 // Alpha peaks at 0.5 at scale 2.25 and falls to 0 at 2.0 and 2.5, so the restart
                 // is not visible.
-                s.Alpha = (float)((0.25 - Math.Abs((double)(s.Scale - 2.25))) * 2);
+                s.Alpha = (float)((0.25 - Math.Abs(s.Scale - 2.25)) * 2);
             }
 
             base.Update(gameTime);
