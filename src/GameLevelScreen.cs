@@ -2000,7 +2000,7 @@ namespace RighteousAxe
 														enemy.Color = Color.White;
 														enemy.Depth = DEPTH_ENEMIES + Randomizer.NextFloat(-0.09f, 0.09f);
 														enemy.EqualizerIndex = (int)tickCounter;
-														enemy.FrameIndex = 3;
+														enemy.FrameIndex = ENEMY_FRAME_INDEX_ARROW;
 														enemy.Position = new Vector2(ScreenDimensions.MaxX + 64, (i == 0) ? wallProxyBottom.Position.Y + 180 : wallProxyTop.Position.Y - 180);
 														enemy.ProxySprite = wallProxyBottom;
 														enemy.Scale = 1f;
@@ -2041,7 +2041,7 @@ namespace RighteousAxe
 															break;
 													}
 													enemy.Depth = DEPTH_ENEMIES + Randomizer.NextFloat(-0.09f, 0.09f);
-													enemy.FrameIndex = 2;
+													enemy.FrameIndex = ENEMY_FRAME_INDEX_CIRCLE;
 													enemy.Position = new Vector2(ScreenDimensions.MaxX + enemy.Width, Randomizer.NextFloat(wallProxyTop.Position.Y + 10, wallProxyBottom.Position.Y - 10));
 													enemy.Rotation = Randomizer.NextFloat(-(float)Math.PI, (float)Math.PI);
 													enemy.RotationVelocity = Randomizer.NextFloat(-(float)Math.PI, (float)Math.PI);
@@ -2057,7 +2057,7 @@ namespace RighteousAxe
 													// swings around the proxy. With no free proxy the
 													// enemy is returned to the pool instead of spawning
 													// unguided.
-													if (enemy.FrameIndex == 2)
+													if (enemy.FrameIndex == ENEMY_FRAME_INDEX_CIRCLE)
 													{
 														Sprite proxy = nextSpriteFromArray(enemyProxies);
 														if (proxy != null)
@@ -2162,10 +2162,10 @@ namespace RighteousAxe
 													switch (level)
 													{
 														case 1:
-															enemy.FrameIndex = 0;
+															enemy.FrameIndex = ENEMY_FRAME_INDEX_SQUARE;
 															break;
 														case 2:
-															enemy.FrameIndex = 1;
+															enemy.FrameIndex = ENEMY_FRAME_INDEX_TRIANGLE;
 															break;
 														case 11:
 															enemy.FrameIndex = Randomizer.Instance.Next(0, 2);
@@ -2174,7 +2174,7 @@ namespace RighteousAxe
 															// Grey enemies always use the triangle frame.
 															if (enemy.Color == Color.Gray)
 															{
-																enemy.FrameIndex = 1;
+																enemy.FrameIndex = ENEMY_FRAME_INDEX_TRIANGLE;
 															}
 															else
 															{
@@ -2204,7 +2204,7 @@ namespace RighteousAxe
 													enemy.Velocity = new Vector2(-200, 0);
 													enemy.VelocityMin = new Vector2(Single.NegativeInfinity, Single.NegativeInfinity);
 													enemy.VelocityMax = new Vector2(Single.PositiveInfinity, Single.PositiveInfinity);
-													if (enemy.FrameIndex == 2)
+													if (enemy.FrameIndex == ENEMY_FRAME_INDEX_CIRCLE)
 													{
 														Sprite proxy = nextSpriteFromArray(enemyProxies);
 														if (proxy != null)
@@ -2327,7 +2327,7 @@ namespace RighteousAxe
 												if (bulletFromShooter != null)
 												{
 													bulletFromShooter.Color = shooter.ShotColor;
-													bulletFromShooter.FrameIndex = 4;
+													bulletFromShooter.FrameIndex = ENEMY_FRAME_INDEX_QUARTERNOTE;
 													bulletFromShooter.Position = shooter.Position;
 													bulletFromShooter.RotationVelocity = 0.5f;
 													bulletFromShooter.Scale = 1;
@@ -2348,7 +2348,7 @@ namespace RighteousAxe
 													if (bulletFromShooter1 != null)
 													{
 														bulletFromShooter1.Color = shooter.ShotColor;
-														bulletFromShooter1.FrameIndex = 4;
+														bulletFromShooter1.FrameIndex = ENEMY_FRAME_INDEX_QUARTERNOTE;
 														bulletFromShooter1.Position = shooter.Position;
 														bulletFromShooter1.RotationVelocity = 0.5f;
 														bulletFromShooter1.Scale = 1;
@@ -2380,7 +2380,7 @@ namespace RighteousAxe
 								{
 									if (star.Enabled)
 									{
-										if (star.FrameIndex == 3)
+										if (star.FrameIndex == ENEMY_FRAME_INDEX_ARROW)
 										{
 											// Wall segments pulse with the music. Height runs from
 											// 75% to 100% of ScaleMax, and grey level follows the
@@ -2399,7 +2399,7 @@ namespace RighteousAxe
 							{
 								// Circle enemies accelerate toward their proxy by 1/20 of the gap
 								// per frame, capped at twice the level's max speed.
-								if (enemy.Enabled && enemy.FrameIndex == 2 && enemy.ProxySprite != null)
+								if (enemy.Enabled && enemy.FrameIndex == ENEMY_FRAME_INDEX_CIRCLE && enemy.ProxySprite != null)
 								{
 									enemy.Velocity += new Vector2((enemy.ProxySprite.Position.X - enemy.Position.X) / 20, (enemy.ProxySprite.Position.Y - enemy.Position.Y) / 20);
 									if (enemy.Velocity.Length() > difficulty_enemy_maxspeed * 2)
@@ -2468,7 +2468,7 @@ namespace RighteousAxe
 																continue;
 															}
 															
-															if (enemy.FrameIndex == 0)
+															if (enemy.FrameIndex == ENEMY_FRAME_INDEX_SQUARE)
 															{
 																enemy.Velocity = bullet.Velocity / 2;
 															}
@@ -2549,7 +2549,7 @@ namespace RighteousAxe
 										enemy2.Scale = enemy.ScaleMin;
 										enemy2.ScaleMin = enemy.Scale * 0.75f;
 										enemy2.ScaleVelocity = -1;
-										if (enemy.FrameIndex == 2)
+										if (enemy.FrameIndex == ENEMY_FRAME_INDEX_CIRCLE)
 										{
 											enemy2.ScaleMin = enemy.Scale * 0.65f;
 											if (i == 0)
@@ -3033,7 +3033,7 @@ namespace RighteousAxe
 										{
 											shrapnel.Color = enemy.Color;
 											shrapnel.Position = enemy.Position + new Vector2(0, Randomizer.NextFloat(-enemy.Height / 3, enemy.Height / 3));
-											if (enemy.FrameIndex == 4)
+											if (enemy.FrameIndex == ENEMY_FRAME_INDEX_QUARTERNOTE)
 											{
 												shrapnel.Scale = Randomizer.Instance.Next(1, 5);
 											}
