@@ -53,7 +53,7 @@ namespace RighteousAxe
 		private TextHelper scoreLabel;
 		public int HighScore { set { highScoreLabel.FontText = "HI " + value.ToString(); } }
         public int Score { set { scoreLabel.FontText = value.ToString(); } }
-		private TimeSpan timeUntilNextLevel;
+		private TimeSpan timeUntilInputAccepted;
 		
 		public EndingScreen(MyGame game) : base (game, "level4background")
 		{
@@ -192,7 +192,7 @@ namespace RighteousAxe
 			
 			// Input is ignored for the first five seconds, so a press meant for earlier play
 			// cannot skip the ending at once.
-			timeUntilNextLevel = TimeSpan.FromSeconds(5);
+			timeUntilInputAccepted = TimeSpan.FromSeconds(5);
 		}
 		
 		//Draws the level 4 ending screen.
@@ -329,12 +329,12 @@ Thank you for playing!
 		{
 			// The countdown keeps going below zero; once it passes zero, a fresh press of A, B, X
 			// or Y by player one closes the screen.
-			timeUntilNextLevel -= gameTime.ElapsedGameTime;
+			timeUntilInputAccepted -= gameTime.ElapsedGameTime;
 			
-			if (timeUntilNextLevel < TimeSpan.Zero)
+			if (timeUntilInputAccepted < TimeSpan.Zero)
 			{
-				bool playerPressedStart = false;
-				bool playerPressedBack = false;
+				bool playerPressedA = false;
+				bool playerPressedB = false;
 				bool playerPressedX = false;
 				bool playerPressedY = false;
 				
@@ -345,7 +345,7 @@ Thank you for playing!
 					if (!buttonAPressed)
 					{
 						buttonAPressed = true;
-						playerPressedStart = true;
+						playerPressedA = true;
 					}
 				}
 				else
@@ -359,7 +359,7 @@ Thank you for playing!
 					if (!buttonBPressed)
 					{
 						buttonBPressed = true;
-						playerPressedBack = true;
+						playerPressedB = true;
 					}
 				}
 				else
@@ -395,7 +395,7 @@ Thank you for playing!
 					buttonYPressed = false;
 				}
 				
-				if (playerPressedStart || playerPressedBack ||
+				if (playerPressedA || playerPressedB ||
 				    playerPressedX || playerPressedY)
 				{
 					Enabled = false;

@@ -1181,18 +1181,18 @@ namespace RighteousAxe
 					trexProxySprite.Position = new Vector2(ScreenDimensions.MaxX - 300, ScreenDimensions.MidY);
 					// The boss's built-in shooter comes from the shared pool and stays pinned to
 					// the boss. Its hidden proxy is placed at the same point.
-					ShooterSprite gestaltShooter = (ShooterSprite)nextAnimatedSpriteFromArray(shooters);
-					gestaltShooter.BoardVisible = false;
-					gestaltShooter.Color = Color.Yellow;
-					gestaltShooter.Depth = DEPTH_ENEMIES;
-					gestaltShooter.GirlIndex = 2;
-					gestaltShooter.IsTrexShooter = true;
-					gestaltShooter.ShotColor = Color.Yellow;
-					gestaltShooter.Strength = 100;
-					gestaltShooter.Position = trex.ShooterPosition;
-					gestaltShooter.ProxySprite = nextSpriteFromArray(enemyProxies);
-					gestaltShooter.ProxySprite.Position = trex.ShooterPosition;
-					gestaltShooter.ProxySprite.Visible = false;
+					ShooterSprite trexShooter = (ShooterSprite)nextAnimatedSpriteFromArray(shooters);
+					trexShooter.BoardVisible = false;
+					trexShooter.Color = Color.Yellow;
+					trexShooter.Depth = DEPTH_ENEMIES;
+					trexShooter.GirlIndex = 2;
+					trexShooter.IsTrexShooter = true;
+					trexShooter.ShotColor = Color.Yellow;
+					trexShooter.Strength = 100;
+					trexShooter.Position = trex.ShooterPosition;
+					trexShooter.ProxySprite = nextSpriteFromArray(enemyProxies);
+					trexShooter.ProxySprite.Position = trex.ShooterPosition;
+					trexShooter.ProxySprite.Visible = false;
 					if (MediaPlayer.GameHasControl)
 					{
 						MediaPlayer.Play(bossMusic);
@@ -1398,7 +1398,7 @@ namespace RighteousAxe
 					case GameModeType.Playing:
 						#region Game mode: playing
 						
-						bool shotFiredFromPlayer1 = false;
+						bool didPlayExplosionSound = false;
 						
 						float rotation;
 						
@@ -1655,14 +1655,14 @@ namespace RighteousAxe
 											break;
 											
 										case 3:
-											// gestalt
-											AnimatedSprite gestalt = nextAnimatedSpriteFromArray(bullets);
-											if (gestalt != null)
+											// thru
+											AnimatedSprite thruBullet = nextAnimatedSpriteFromArray(bullets);
+											if (thruBullet != null)
 											{
-												gestalt.Color = colorToUse;
-												gestalt.FrameIndex = 1;
-												gestalt.Position = playerGuitarPosition;
-												gestalt.Velocity = new Vector2((float)Math.Cos(playerToUse.Rotation) * 500f, (float)Math.Sin(playerToUse.Rotation) * 500f);
+												thruBullet.Color = colorToUse;
+												thruBullet.FrameIndex = 1;
+												thruBullet.Position = playerGuitarPosition;
+												thruBullet.Velocity = new Vector2((float)Math.Cos(playerToUse.Rotation) * 500f, (float)Math.Sin(playerToUse.Rotation) * 500f);
 												// This counter drops only when a bullet was actually
 												// taken from the pool. The other cases decrement
 												// even when the pool is exhausted.
@@ -1671,17 +1671,17 @@ namespace RighteousAxe
 											break;
 											
 										case 4:
-											// scatter wide gestalt
+											// scatter wide thru
 											for (int i = 0; i < 2; i++)
 											{
-												AnimatedSprite gestalt2 = nextAnimatedSpriteFromArray(bullets);
-												if (gestalt2 != null)
+												AnimatedSprite thruBullet2 = nextAnimatedSpriteFromArray(bullets);
+												if (thruBullet2 != null)
 												{
-													gestalt2.Color = colorToUse;
-													gestalt2.FrameIndex = 1;
-													gestalt2.Position = playerGuitarPosition;
+													thruBullet2.Color = colorToUse;
+													thruBullet2.FrameIndex = 1;
+													thruBullet2.Position = playerGuitarPosition;
 													float rotationToUse = i == 0 ? playerToUse.Rotation - .1f : playerToUse.Rotation + .1f;
-													gestalt2.Velocity = new Vector2((float)Math.Cos(rotationToUse) * 500f, (float)Math.Sin(rotationToUse) * 500f);
+													thruBullet2.Velocity = new Vector2((float)Math.Cos(rotationToUse) * 500f, (float)Math.Sin(rotationToUse) * 500f);
 												}
 											}
 											powerupShotsRemainingWide--;
@@ -1729,7 +1729,7 @@ namespace RighteousAxe
 											break;
 											
 										case 6:
-											// rainbow gestalt shot
+											// rainbow thru shot
 											for (int i = 0; i < 2; i++)
 											{
 												AnimatedSprite bullet = nextAnimatedSpriteFromArray(bullets);
@@ -1772,7 +1772,7 @@ namespace RighteousAxe
 											break;
 											
 										case 7:
-											// rainbow wide gestalt shot
+											// rainbow wide thru shot
 											for (int i = 0; i < 2; i++)
 											{
 												AnimatedSprite bullet = nextAnimatedSpriteFromArray(bullets);
@@ -2376,20 +2376,20 @@ namespace RighteousAxe
 							{
 								VisualizationData visualization = new VisualizationData();
 								MediaPlayer.GetVisualizationData(visualization);
-								foreach (AnimatedSprite star in enemies)
+								foreach (AnimatedSprite enemy in enemies)
 								{
-									if (star.Enabled)
+									if (enemy.Enabled)
 									{
-										if (star.FrameIndex == ENEMY_FRAME_INDEX_ARROW)
+										if (enemy.FrameIndex == ENEMY_FRAME_INDEX_ARROW)
 										{
 											// Wall segments pulse with the music. Height runs from
 											// 75% to 100% of ScaleMax, and grey level follows the
 											// band value, so the band index wraps by the number of
 											// frequencies.
-											int index = star.EqualizerIndex % visualization.Frequencies.Count;
-											star.ScaleY = star.ScaleMax * (0.75f + ((visualization.Frequencies[index] * 0.25f)));
+											int index = enemy.EqualizerIndex % visualization.Frequencies.Count;
+											enemy.ScaleY = enemy.ScaleMax * (0.75f + ((visualization.Frequencies[index] * 0.25f)));
 											float color = visualization.Frequencies[index];
-											star.Color = new Color(color, color, color);
+											enemy.Color = new Color(color, color, color);
 										}
 									}
 								}
@@ -2412,7 +2412,7 @@ namespace RighteousAxe
 							// Enemies to split are collected first and handled after the loops.
 							// Taking new sprites from the enemy pool while iterating it could hand
 							// out a sprite the loop has yet to visit.
-							List<Sprite> moveToAfterErase = new List<Sprite>();
+							List<Sprite> enemiesToSplit = new List<Sprite>();
 							
 							foreach (AnimatedSprite enemy in enemies)
 							{
@@ -2446,9 +2446,9 @@ namespace RighteousAxe
 															bullet.Visible = false;
 														}
 
-														if (!shotFiredFromPlayer1)
+														if (!didPlayExplosionSound)
 														{
-															shotFiredFromPlayer1 = true;
+															didPlayExplosionSound = true;
 															soundEffectExplode.Play(0.5f, Randomizer.NextFloat(-0.5f, 0.5f), 0);
 														}
 
@@ -2463,7 +2463,7 @@ namespace RighteousAxe
 															// A second bullet hitting an already-queued enemy in
 															// the same frame still scores but does not queue it
 															// twice.
-															if (moveToAfterErase.Contains(enemy))
+															if (enemiesToSplit.Contains(enemy))
 															{
 																continue;
 															}
@@ -2473,7 +2473,7 @@ namespace RighteousAxe
 																enemy.Velocity = bullet.Velocity / 2;
 															}
 
-															moveToAfterErase.Add(enemy);
+															enemiesToSplit.Add(enemy);
 															
 															// Once an enemy is hit, no further bullets are
 															// tested against it this frame.
@@ -2520,7 +2520,7 @@ namespace RighteousAxe
 									}
 								}
 							}
-							foreach (AnimatedSprite enemy in moveToAfterErase)
+							foreach (AnimatedSprite enemy in enemiesToSplit)
 							{
 								for (int i = 0; i < 2; i++)
 								{
@@ -2747,8 +2747,8 @@ namespace RighteousAxe
 														explode(bullet, 10, 50);
 														shooter.Hit();
 														shooter.Velocity = bullet.Velocity / 3;
-														if (!shotFiredFromPlayer1) {
-															shotFiredFromPlayer1 = true;
+														if (!didPlayExplosionSound) {
+															didPlayExplosionSound = true;
 															soundEffectExplode.Play(0.5f, Randomizer.NextFloat(-0.5f, 0.5f), 0);
 														}
 													}
@@ -2758,8 +2758,8 @@ namespace RighteousAxe
 														explode2(shooter, 200, 400, 4);
 														score += 10000;
 														shooter.Kill(bullet);
-														if (!shotFiredFromPlayer1) {
-															shotFiredFromPlayer1 = true;
+														if (!didPlayExplosionSound) {
+															didPlayExplosionSound = true;
 															soundEffectExplode.Play(0.7f, Randomizer.NextFloat(-0.5f, 0.5f), 0);
 														}
 														
@@ -2904,9 +2904,9 @@ namespace RighteousAxe
 													bossStrengthBar.Position = new Vector2(ScreenDimensions.MinX + (ScreenDimensions.Width * 0.9f) - 100 + (bossStrengthBar.ScaleX / 2), bossStrengthBar.Position.Y);
 													explode(bullet, 10, 50);
 													trex.Hit();
-													if (!shotFiredFromPlayer1)
+													if (!didPlayExplosionSound)
 													{
-														shotFiredFromPlayer1 = true;
+														didPlayExplosionSound = true;
 														soundEffectExplode.Play(0.5f, Randomizer.NextFloat(-0.5f, 0.5f), 0);
 													}
 												}
@@ -2945,9 +2945,9 @@ namespace RighteousAxe
 													score += 100000;
 													timeUntilNextLevel = TimeSpan.Zero;
 													trex.Kill(bullet);
-													if (!shotFiredFromPlayer1)
+													if (!didPlayExplosionSound)
 													{
-														shotFiredFromPlayer1 = true;
+														didPlayExplosionSound = true;
 														soundEffectExplode.Play(0.7f, Randomizer.NextFloat(-0.5f, 0.5f), 0);
 													}
 												}

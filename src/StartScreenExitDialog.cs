@@ -70,23 +70,23 @@ namespace RighteousAxe
 
         protected override void LoadContent()
         {
-            SpriteFont largeFont = base.Game.Content.Load<SpriteFont>("MediumFont");
-            SpriteFont mediumFont = base.Game.Content.Load<SpriteFont>("ScoreFont");
+            SpriteFont mediumFont = base.Game.Content.Load<SpriteFont>("MediumFont");
+            SpriteFont scoreFont = base.Game.Content.Load<SpriteFont>("ScoreFont");
 
             titleLabel = new TextHelper(
-                largeFont,
+                mediumFont,
                 "EXIT THE GAME?",
                 new Vector2(ScreenDimensions.MidX-20, ScreenDimensions.MidY-120),  
                 1,
                 Color.White);	    
             choiceLabels.Add(new TextHelper(
-                mediumFont,
+                scoreFont,
                 "Yes",
                 new Vector2(ScreenDimensions.MidX + 20, ScreenDimensions.MidY - 20),
                 1,
                 Color.White));	    
             choiceLabels.Add(new TextHelper(
-                mediumFont,
+                scoreFont,
                 "No",
                 new Vector2(ScreenDimensions.MidX + 20, ScreenDimensions.MidY + 30),
                 1,
