@@ -1655,7 +1655,7 @@ namespace RighteousAxe
 											break;
 											
 										case 3:
-											// thru
+											// thru shot
 											AnimatedSprite thruBullet = nextAnimatedSpriteFromArray(bullets);
 											if (thruBullet != null)
 											{
